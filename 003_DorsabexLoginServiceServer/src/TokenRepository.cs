@@ -1,0 +1,36 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Win32.SafeHandles;
+using Dorsabex.CommonDotnet;
+using Dorsabex.Database;
+using Dorsabex.Domain;
+
+namespace Dorsabex.LoginService.Server
+{
+    public class TokenRepository : IDomainTokenRepository
+    {
+        private readonly DefaultDbContext _dbContext;
+
+        public TokenRepository(DefaultDbContext dbContext)
+        {
+            _dbContext = dbContext;
+        }
+
+        public async Task<TokenVerifier> GetTokenVerifier(TokenId tokenId, CancellationToken cancellationToken)
+        {
+            // FirstAsync throws InvalidOperationException when no token matches the identifier, so
+            // an unknown id surfaces as an exception rather than a null verifier.
+            Token query = await _dbContext.Token.Where(t => t.TokenKey == tokenId).FirstAsync();
+
+            return query.VerifierKey;
+        }
+
+        public async Task<bool> VerifyUserName(TokenId tokenId, string userName, CancellationToken cancellationToken)
+        {
+            // A match needs both the token id and a linked domain user with exactly this name;
+            // null is returned when either fails, giving false.
+            Token? query = await _dbContext.Token.Where(t => t.TokenKey == tokenId && t.DomainUsers.Any(u => u.Name == userName)).Include(t => t.DomainUsers).FirstOrDefaultAsync(cancellationToken);
+            
+            return query != null;
+        }
+    }
+}
