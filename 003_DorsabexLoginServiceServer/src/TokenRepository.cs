@@ -6,7 +6,7 @@ using Dorsabex.Domain;
 
 namespace Dorsabex.LoginService.Server
 {
-    public class TokenRepository : IDomainTokenRepository
+    public class TokenRepository : ITokenRepository
     {
         private readonly DefaultDbContext _dbContext;
 
@@ -15,13 +15,11 @@ namespace Dorsabex.LoginService.Server
             _dbContext = dbContext;
         }
 
-        public async Task<TokenVerifier> GetTokenVerifier(TokenId tokenId, CancellationToken cancellationToken)
+        public async Task<TokenVerifier?> GetTokenVerifier(TokenId tokenId, CancellationToken cancellationToken)
         {
-            // FirstAsync throws InvalidOperationException when no token matches the identifier, so
-            // an unknown id surfaces as an exception rather than a null verifier.
-            Token query = await _dbContext.Token.Where(t => t.TokenKey == tokenId).FirstAsync();
+            Token? query = await _dbContext.Token.Where(t => t.TokenKey == tokenId).FirstOrDefaultAsync(cancellationToken);
 
-            return query.VerifierKey;
+            return query?.VerifierKey;
         }
 
         public async Task<bool> VerifyUserName(TokenId tokenId, string userName, CancellationToken cancellationToken)

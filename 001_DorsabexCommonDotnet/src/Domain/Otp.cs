@@ -1,0 +1,4 @@
+namespace Dorsabex.Domain
+{
+    public sealed record Otp(string Value);
+}

@@ -1,0 +1,7 @@
+namespace Dorsabex.CommonDotnet.TimedItemStore
+{
+    public class TimedItemStoreOptions
+    {
+        public TimeSpan ItemLifetime { get; set; }
+    }
+}
