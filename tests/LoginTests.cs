@@ -72,8 +72,8 @@ public class LoginTests : IDisposable
         var publicA = Pad(BigInteger.ModPow(G, a, N));
         var u = FromHex(Hash(Convert.FromHexString(publicA + issued!.PublicB)));
         var k = FromHex(Hash(Convert.FromHexString(Pad(N) + Pad(G))));
-        var b = FromHex(issued.PublicB) - k * BigInteger.ModPow(G, _secret, N) % N;
-        var s = BigInteger.ModPow((b % N + N) % N, a + u * _secret, N);
+        var difference = FromHex(issued.PublicB) - k * BigInteger.ModPow(G, _secret, N) % N;
+        var s = BigInteger.ModPow((difference % N + N) % N, a + u * _secret, N);
         var sessionKey = Hash(Convert.FromHexString(Pad(s)));
         return (issued.Challenge, publicA, Hash(Encoding.ASCII.GetBytes(sessionKey + issued.Challenge)));
     }
