@@ -1,3 +1,4 @@
+using System.Security.Cryptography;
 using System.Text;
 using Dorsabex.CommonDotnet;
 
@@ -19,11 +20,12 @@ public class CryptoServiceTests
     }
 
     [Fact]
-    public void WrongKeyDoesNotGiveThePlaintext()
+    public void WrongKeyAndUnsupportedKeyThrow()
     {
         var data = Encoding.ASCII.GetBytes("twenty bytes of text");
         var wrongKey = Encoding.ASCII.GetBytes("fedcba9876543210fedcba9876543210");
 
-        Assert.NotEqual(data, _cryptoService.DecryptData(_cryptoService.EncryptData(data, _key, true), wrongKey, true));
+        Assert.Throws<CryptographicException>(() => _cryptoService.DecryptData(_cryptoService.EncryptData(data, _key, true), wrongKey, true));
+        Assert.Throws<CryptographicException>(() => _cryptoService.EncryptData(data, new byte[5], true));
     }
 }

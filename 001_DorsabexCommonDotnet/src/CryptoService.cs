@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using System.Security.Cryptography;
 
 namespace Dorsabex.CommonDotnet
 {
@@ -23,9 +24,11 @@ namespace Dorsabex.CommonDotnet
             // In: the buffer capacity. Out: the number of bytes the native call actually wrote,
             // which sizes the copy below.
             nint returnDataLength = bufferLength;
-            // The native return code is ignored, so a failure shows up only through whatever
-            // length it leaves.
-            PInvokeCryptoWrapper.EncryptData(returnData, ref returnDataLength, data, data.Length, key, key.Length, padding);
+            // A non-zero return code is a failure, and the buffer holds no ciphertext.
+            if (PInvokeCryptoWrapper.EncryptData(returnData, ref returnDataLength, data, data.Length, key, key.Length, padding) != 0)
+            {
+                throw new CryptographicException("Encryption failed.");
+            }
 
             // The result is copied into a managed array before the using block frees the native
             // buffer.
@@ -42,7 +45,10 @@ namespace Dorsabex.CommonDotnet
             var bufferLength = encryptedData.Length;
             using var returnData = new MemoryPointer(bufferLength);
             nint returnDataLength = bufferLength;
-            PInvokeCryptoWrapper.DecryptData(returnData, ref returnDataLength, encryptedData, encryptedData.Length, key, key.Length, padding);
+            if (PInvokeCryptoWrapper.DecryptData(returnData, ref returnDataLength, encryptedData, encryptedData.Length, key, key.Length, padding) != 0)
+            {
+                throw new CryptographicException("Decryption failed.");
+            }
 
             var copyData = new byte[returnDataLength];
             Marshal.Copy(returnData, copyData, 0, (int)returnDataLength);

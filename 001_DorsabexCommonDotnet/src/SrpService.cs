@@ -187,9 +187,10 @@ namespace Dorsabex.CommonDotnet
 
         public byte[] FromHexStr(byte[] inputHex)
         {
-            // Two hex digits make one byte; an odd length drops the last digit from the size.
+            // Two hex digits make one byte; an odd length drops the last digit from the size. The
+            // buffer has one more byte for the NUL that the native call writes.
             var expectedSize = inputHex.Length / 2;
-            using var returnData = new MemoryPointer(expectedSize);
+            using var returnData = new MemoryPointer(expectedSize + 1);
             PInvokeSrpWrapper.FromHexStr(returnData, inputHex, inputHex.Length);
 
             var copyData = new byte[expectedSize];

@@ -24,9 +24,9 @@ namespace Dorsabex.CommonDotnet.TimedItemStore
             // Fires after CancellationTokenSource.Cancel is called or reached item lifetime when CancellationTokenSource.CancelAfter is called.
             storeItem.CancellationTokenSource.Token.Register(() =>
             {
-                if(items.TryRemove(key, out StoreItem<TItem>? i))
+                if(items.TryRemove(KeyValuePair.Create(key, storeItem)))
                 {
-                    i.Dispose();
+                    storeItem.Dispose();
                 }
             });
 
