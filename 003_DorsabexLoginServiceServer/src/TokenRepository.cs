@@ -1,5 +1,4 @@
 using Microsoft.EntityFrameworkCore;
-using Microsoft.Win32.SafeHandles;
 using Dorsabex.CommonDotnet;
 using Dorsabex.Database;
 using Dorsabex.Domain;
@@ -17,18 +16,18 @@ namespace Dorsabex.LoginService.Server
 
         public async Task<TokenVerifier?> GetTokenVerifier(TokenId tokenId, CancellationToken cancellationToken)
         {
-            Token? query = await _dbContext.Token.Where(t => t.TokenKey == tokenId).FirstOrDefaultAsync(cancellationToken);
+            Token? token = await _dbContext.Token.Where(t => t.TokenKey == tokenId).FirstOrDefaultAsync(cancellationToken);
 
-            return query?.VerifierKey;
+            return token?.VerifierKey;
         }
 
         public async Task<bool> VerifyUserName(TokenId tokenId, string userName, CancellationToken cancellationToken)
         {
             // A match needs both the token id and a linked domain user with exactly this name;
             // null is returned when either fails, giving false.
-            Token? query = await _dbContext.Token.Where(t => t.TokenKey == tokenId && t.DomainUsers.Any(u => u.Name == userName)).Include(t => t.DomainUsers).FirstOrDefaultAsync(cancellationToken);
+            Token? token = await _dbContext.Token.Where(t => t.TokenKey == tokenId && t.DomainUsers.Any(u => u.Name == userName)).Include(t => t.DomainUsers).FirstOrDefaultAsync(cancellationToken);
             
-            return query != null;
+            return token != null;
         }
     }
 }
