@@ -153,10 +153,9 @@ namespace Dorsabex.CommonDotnet
 
         public string GeneratePassword(int passwordLength)
         {
-            var expectedSize = passwordLength;
             // One extra byte for the NUL terminator; the password is not hex-encoded, so it is not
             // doubled.
-            var bufferLength = expectedSize + 1;
+            var bufferLength = passwordLength + 1;
             using var returnData = new MemoryPointer(bufferLength);
             PInvokeSrpWrapper.GeneratePassword(returnData, passwordLength);
 
