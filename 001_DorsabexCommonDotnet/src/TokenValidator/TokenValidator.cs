@@ -55,9 +55,9 @@ namespace Dorsabex.CommonDotnet.TokenValidator
 
             // The challenge id is what the OTP is checked against, so it must be the exact
             // challenge string that was issued.
-            var result = (_srpService.VerifyOtp(sessionKey, challengeId, otp), sessionKey);
+            var result = (isValid: _srpService.VerifyOtp(sessionKey, challengeId, otp), sessionKey);
 
-            _logger.LogInformation("Response validation result {IsValid} for challenge {ChallengeId}", result.Item1, challengeId);
+            _logger.LogInformation("Response validation result {IsValid} for challenge {ChallengeId}", result.isValid, challengeId);
 
             return result;
         }
